@@ -26,10 +26,10 @@ namespace Document
         public Api.AspectRatioEnum AspectRatio
         {
             get { return _aspectRatio; }
-            // The setter raises no PropertyChanged.
             set
             {
                 _aspectRatio = value;
+                OnPropertyChanged("AspectRatio");
             }
         }
         private double _documentLength = 10;

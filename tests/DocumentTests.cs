@@ -181,6 +181,15 @@ namespace Document.Tests
         }
 
         [Fact]
+        public void AspectRatioRaisesPropertyChanged()
+        {
+            _doc.AspectRatio = Api.AspectRatioEnum.Ratio_4x3;
+
+            Assert.Equal(Api.AspectRatioEnum.Ratio_4x3, _doc.AspectRatio);
+            Assert.Equal(new[] { "AspectRatio" }, _changed);
+        }
+
+        [Fact]
         public void UndoAndRedoSwapSnapshots()
         {
             int undoRedoChanged = 0, documentChanged = 0;
