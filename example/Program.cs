@@ -23,8 +23,8 @@ namespace Example
             Console.WriteLine("DoRender without a surface: " + doc.DoRender(IntPtr.Zero, true, 900));
 
             // light 0 lies at (6, 4), 600 x 400 pixels
-            Console.WriteLine("DoPick on light 0: " + doc.DoPick(0, 600, 400) + ", selected " + doc.WorkSpace.SelectIndex);
-            Console.WriteLine("DoPick on nothing: " + doc.DoPick(0, 10, 10) + ", selected " + doc.WorkSpace.SelectIndex);
+            Console.WriteLine("DoPick on light 0: " + doc.DoPick(900, 600, 400) + ", selected " + doc.WorkSpace.SelectIndex);
+            Console.WriteLine("DoPick on nothing: " + doc.DoPick(900, 10, 10) + ", selected " + doc.WorkSpace.SelectIndex);
 
             double x = 0, y = 0, z = 0;
             doc.UnprojectToPlane(250, 150, ref x, ref y, ref z);

@@ -195,7 +195,7 @@ namespace Document
         /// </summary>
         public int DoPick(double position, double xValue, double yValue)
         {
-            int index = _titleRender.Pick(_workspace, position, (int)xValue, (int)yValue, 10);
+            int index = _titleRender.Pick(_workspace, position/DocumentLength, (int)xValue, (int)yValue, 10);
             // A negative index means nothing was hit, and the current selection stays.
             if(index >=0 )
             {

@@ -1,6 +1,6 @@
 // Stand-in for the 3D title engine (Title3DAdapter), which is outside code and not rebuilt here.
 // It keeps the workspace's lights and selection, saves them to a plain text file, and draws
-// nothing: Render writes one line to Console.Out. Its plain camera looks at the z = 0 plane,
+// nothing: Render and Pick write one line to Console.Out. Its plain camera looks at the z = 0 plane,
 // 100 pixels to a unit, origin at the surface's top-left, y down.
 using System;
 using System.Collections.Generic;
@@ -163,6 +163,7 @@ namespace Title3DAdapter
         // the first light that is on within radius pixels of (x, y), else -1
         public int Pick(Title3DWorkspace workspace, double time, int x, int y, int radius)
         {
+            Console.WriteLine("Title3DRender: pick at " + time.ToString(CultureInfo.InvariantCulture));
             for (int i = 0; i < 4; ++i)
             {
                 Title3DLight light = workspace.GetLight(i);

@@ -128,8 +128,8 @@ namespace Document.Tests
         [Fact]
         public void PickSelectsTheLightUnderThePointAndAMissKeepsIt()
         {
-            // light 0 lies at (6, 4), 600 x 400 pixels
-            Assert.Equal(0, _doc.DoPick(0, 607.9, 400));
+            // light 0 lies at (6, 4), 600 x 400 pixels; the engine picks at the fraction of the length
+            Assert.Contains("pick at 0.25", Capture(() => Assert.Equal(0, _doc.DoPick(2.5, 607.9, 400))));
             Assert.Equal(0, _doc.WorkSpace.SelectIndex);
 
             Assert.True(_doc.DoPick(0, 611, 400) < 0);
