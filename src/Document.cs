@@ -277,7 +277,6 @@ namespace Document
         }
         private string GetTempFileName(uint documentId, uint version)
         {
-            Path.GetTempPath();
             return GetTempFolder(documentId) + "__3DTitle__TempDocument__" + version.ToString();
         }
         /// <summary>
@@ -321,7 +320,7 @@ namespace Document
         public bool UndoOne()
         {
             if (UndoList.Count == 0) return false;
-            uint version = (uint)UndoList[UndoList.Count - 1];
+            uint version = UndoList[UndoList.Count - 1];
             string name = GetTempFileName(_documentId, version);
             if (!File.Exists(name)) return false;
 
@@ -342,7 +341,7 @@ namespace Document
         public bool RedoOne()
         {
             if (RedoList.Count == 0) return false;
-            uint version = (uint)RedoList[RedoList.Count - 1];
+            uint version = RedoList[RedoList.Count - 1];
             string name = GetTempFileName(_documentId, version);
             if (!File.Exists(name)) return false;
 
